@@ -1,0 +1,12 @@
+namespace Dratanor.SS.InsightVM.Service
+{
+    /// <summary>
+    /// Sync entry points, either by shared-credential id or by site id.
+    /// </summary>
+    public interface ISecretSyncService
+    {
+        Task SyncSecretsByCredentialId(Int32[] ids);
+
+        Task SyncSecretsBySiteId(Int32[] ids);
+    }
+}
