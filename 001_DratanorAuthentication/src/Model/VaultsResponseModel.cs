@@ -14,6 +14,21 @@ namespace Dratanor.Authentication.Model
         public string OAuthProfileId { get; set; }
     }
 
+    /// <summary>
+    /// A vault known to the broker; the default active one is chosen.
+    /// </summary>
+    public class Vault
+    {
+        [JsonProperty("isDefault")]
+        public bool IsDefault { get; set; }
+        [JsonProperty("isActive")]
+        public bool IsActive { get; set; }
+        [JsonProperty("type")]
+        public string Type { get; set; }
+        [JsonProperty("connection")]
+        public Connection Connection { get; set; }
+    }
+
     public class VaultsResponseModel
     {
         /// <summary>

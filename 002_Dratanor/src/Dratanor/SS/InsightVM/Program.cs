@@ -1,4 +1,5 @@
 using Dratanor.Authentication;
+using Dratanor.SS.InsightVM.Client;
 using Dratanor.SS.InsightVM.HttpHelper;
 using Dratanor.SS.InsightVM.Model;
 using Dratanor.SS.InsightVM.Service;

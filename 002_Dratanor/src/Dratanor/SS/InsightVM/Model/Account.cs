@@ -7,7 +7,7 @@ namespace Dratanor.SS.InsightVM.Model
     /// attribute, so renaming a property does not change the wire format. Which fields apply
     /// depends on the service, and unset strings stay null.
     /// </summary>
-    public class Account
+    public partial class Account
     {
         [JsonProperty("authenticationType")]
         public string AuthenticationType { get; set; }

@@ -32,7 +32,7 @@ namespace Dratanor.SS.InsightVM.Model
     /// <summary>
     /// Login details of a shared credential. Only Password is replaced during sync.
     /// </summary>
-    public class Account
+    public partial class Account
     {
         [JsonProperty("authType")]
         public string AuthType { get; set; }
@@ -43,17 +43,11 @@ namespace Dratanor.SS.InsightVM.Model
         [JsonProperty("key")]
         public string Key { get; set; }
 
-        [JsonProperty("password")]
-        public string Password { get; set; }
-
         [JsonProperty("privilegeClaim")]
         public string PrivilegeClaim { get; set; }
 
         [JsonProperty("privilegeElevation")]
         public string PrivilegeElevation { get; set; }
-
-        [JsonProperty("username")]
-        public string Username { get; set; }
     }
 
     /// <summary>
