@@ -50,9 +50,9 @@ string? Field(JsonNode secret, string slug)
     return (string?)secret["items"]!.AsArray().FirstOrDefault(item => (string?)item!["slug"] == slug)?["itemValue"];
 }
 
-JsonNode? Credential(int id)
+JsonNode? ById(JsonArray items, int id)
 {
-    return credentials.FirstOrDefault(credential => (int)credential!["id"]! == id);
+    return items.FirstOrDefault(item => (int)item!["id"]! == id);
 }
 
 object SelfLinks(HttpRequest request)
@@ -80,7 +80,7 @@ app.MapGet("/vault/api/v1/secrets/{id:int}", (int id, string? secretPath, HttpRe
     }
     var secret = id == 0 && secretPath != null
         ? secrets.FirstOrDefault(s => (string?)s!["folderPath"] + "\\" + (string?)s["name"] == secretPath)
-        : secrets.FirstOrDefault(s => (int)s!["id"]! == id);
+        : ById(secrets, id);
     return secret == null ? Results.NotFound() : Results.Json(secret);
 });
 
@@ -127,16 +127,16 @@ app.MapGet("/platform/vaultbroker/api/vaults", (HttpRequest request) => HasToken
 // Scanner: Basic authentication with the account kept in the vault's API-account secret.
 var scanner = app.MapGroup("/scanner/api/3").AddEndpointFilter(async (context, next) =>
 {
-    var account = secrets.First(s => (int)s!["id"]! == (int)data["apiAccountSecretId"]!)!;
+    var account = ById(secrets, (int)data["apiAccountSecretId"]!)!;
     var expected = "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(Field(account, "username") + ":" + Field(account, "password")));
     return context.HttpContext.Request.Headers.Authorization == expected ? await next(context) : Results.Unauthorized();
 });
 
-scanner.MapGet("/shared_credentials/{id:int}", (int id) => Credential(id) is JsonNode credential ? Results.Json(credential) : Results.NotFound());
+scanner.MapGet("/shared_credentials/{id:int}", (int id) => ById(credentials, id) is JsonNode credential ? Results.Json(credential) : Results.NotFound());
 
 scanner.MapPut("/shared_credentials/{id:int}", (int id, JsonObject body, HttpRequest request) =>
 {
-    var index = credentials.IndexOf(Credential(id));
+    var index = credentials.IndexOf(ById(credentials, id));
     if (index < 0)
     {
         return Results.NotFound();
