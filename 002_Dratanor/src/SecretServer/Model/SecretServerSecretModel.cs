@@ -92,17 +92,17 @@ namespace SecretServer.Model
         [JsonProperty("lastHeartBeatStatus")]
         public string LastHeartBeatStatus { get; set; }
         /// <summary>
-        /// Non-nullable, so a JSON null here makes deserialisation of the whole secret throw.
+        /// Null when the secret has never had a heartbeat check.
         /// </summary>
         [JsonProperty("lastHeartBeatCheck")]
-        public DateTime LastHeartBeatCheck { get; set; }
+        public DateTime? LastHeartBeatCheck { get; set; }
         [JsonProperty("failedPasswordChangeAttempts")]
         public int FailedPasswordChangeAttempts { get; set; }
         /// <summary>
-        /// Non-nullable, with the same effect on null as LastHeartBeatCheck.
+        /// Null when the password has never been changed.
         /// </summary>
         [JsonProperty("lastPasswordChangeAttempt")]
-        public DateTime LastPasswordChangeAttempt { get; set; }
+        public DateTime? LastPasswordChangeAttempt { get; set; }
         [JsonProperty("secretTemplateName")]
         public string SecretTemplateName { get; set; }
         [JsonProperty("responseCodes")]
