@@ -57,7 +57,7 @@ namespace Dratanor.SS.InsightVM.Service
 
                             // Id 0 with secretPath tells the vault to resolve the secret by path
                             // instead of by numeric id.
-                            var credentailSecretServer = await _client.MakeApiCall($"{_appSetting.SS_BaseUrl.TrimEnd('/')}/{$"/api/v1/secrets".TrimStart('/')}/{0}?secretPath={secretPath}", HttpMethod.Get, Constants.AuthorizationScheme.Bearer);
+                            var credentailSecretServer = await _client.MakeApiCall($"{_appSetting.SS_BaseUrl.TrimEnd('/')}/{$"/api/v1/secrets".TrimStart('/')}/{0}?secretPath={Uri.EscapeDataString(secretPath)}", HttpMethod.Get, Constants.AuthorizationScheme.Bearer);
                             if (!string.IsNullOrEmpty(credentailSecretServer))
                             {
                                 var secretData = JsonConvert.DeserializeObject<SecretServerSecretModel>(credentailSecretServer);
