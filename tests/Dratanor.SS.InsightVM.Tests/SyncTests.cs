@@ -98,6 +98,7 @@ namespace Dratanor.SS.InsightVM.Tests
 
             Assert.Contains("Provide valid siteid or credentialid", Run(stub.Url + "/vault", ["--credentialid", "11,x"]));
             Assert.Contains("Unknown key: --userid", Run(stub.Url + "/vault", ["--userid", "11"]));
+            Assert.Contains("Configure all required details in config file.", Run("", ["--credentialid", "11"]));
             Assert.Equal("old-linux", await stub.Password(11));
         }
 
@@ -137,6 +138,8 @@ namespace Dratanor.SS.InsightVM.Tests
                 AppSettings = new
                 {
                     SS_BaseUrl = serverUrl,
+                    // Required; replaced by the url field of the vault's API-account secret.
+                    InsightVM_BaseUrl = "http://127.0.0.1:5080/scanner",
                     InsightVM_API_User_SecretId = 1,
                     SkipSSLVerification = skipSslVerification,
                     AuthString = Convert.ToBase64String(aes.EncryptCbc(login, DecryptionEngine.GenerateIV()))

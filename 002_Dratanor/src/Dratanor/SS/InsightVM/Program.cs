@@ -127,7 +127,7 @@ namespace Dratanor.SS.InsightVM
                     var secretSync = host.Services.GetRequiredService<ISecretSyncService>();
                     var apiCaller = host.Services.GetRequiredService<IApiCaller>();
 
-                    if (string.IsNullOrEmpty(appSettings.SS_BaseUrl) && string.IsNullOrEmpty(appSettings.AuthString) && string.IsNullOrEmpty(appSettings.InsightVM_BaseUrl) && appSettings.InsightVM_API_User_SecretId <= 0)
+                    if (string.IsNullOrEmpty(appSettings.SS_BaseUrl) || string.IsNullOrEmpty(appSettings.AuthString) || string.IsNullOrEmpty(appSettings.InsightVM_BaseUrl) || appSettings.InsightVM_API_User_SecretId <= 0)
                     {
                         Console.WriteLine("Configure all required details in config file.");
 
