@@ -264,7 +264,7 @@ namespace Dratanor.Authentication
             };
 
             string serializedData = JsonConvert.SerializeObject(reqBody);
-            // Clears any bearer header left by an earlier GetVaults call on the shared client.
+            // Clears any default headers left on the shared client.
             _httpClient.DefaultRequestHeaders.Clear();
 
             var request = new StringContent(serializedData, Encoding.UTF8, "application/json");
@@ -303,10 +303,11 @@ namespace Dratanor.Authentication
             string url = authModel.ServerURL.TrimEnd('/') + "/vaultbroker/api/vaults";
 
             _httpClient.DefaultRequestHeaders.Clear();
-            // The bearer header stays on the shared client until the next call clears it.
-            _httpClient.DefaultRequestHeaders.Add("Authorization", $"bearer {token}");
+            // The bearer header goes on this request only, so it does not stay on the shared client.
+            var request = new HttpRequestMessage(HttpMethod.Get, url);
+            request.Headers.Add("Authorization", $"bearer {token}");
 
-            return await _httpClient.GetAsync(url);
+            return await _httpClient.SendAsync(request);
         }
 
         /// <summary>

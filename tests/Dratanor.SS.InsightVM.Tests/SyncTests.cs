@@ -75,10 +75,15 @@ namespace Dratanor.SS.InsightVM.Tests
         }
 
         [Fact]
-        public async Task ServiceUserSignsInWithClientCredentials()
+        public async Task LibrarySignsInOnThePlatform()
         {
             using var stub = new Stub();
-            var service = new AuthenticationService(new HttpClient());
+            var client = new HttpClient();
+            var service = new AuthenticationService(client);
+            var user = await service.AuthenticateAsync(new AuthenticationModel { ServerURL = stub.Url + "/platform", UserName = "syncuser", Password = "Vault#Pass1" });
+            Assert.Equal(stub.Url + "/vault", user.VaultURL);
+            Assert.False(client.DefaultRequestHeaders.Contains("Authorization"));
+
             var model = new AuthenticationModel { ServerURL = stub.Url + "/platform", UserName = "svc-sync", Password = "Svc#Secret1", IsServiceUser = true };
             var result = await service.AuthenticateAsync(model);
 
