@@ -45,13 +45,13 @@ namespace Dratanor.Authentication
                 if (authModel.IsServiceUser)
                 {
                     var platformLogin = new PlatformLogin(_httpClient);
-                    HttpResponseMessage oAuthresponse = await platformLogin.CheckServiceUserResponseAsync(authModel);
+                    HttpResponseMessage oAuthResponse = await platformLogin.CheckServiceUserResponseAsync(authModel);
 
-                    if (oAuthresponse.IsSuccessStatusCode)
+                    if (oAuthResponse.IsSuccessStatusCode)
                     {
                         // Throws if the body is not valid JSON, since no catch surrounds this
                         // call.
-                        OAuthTokens? oAuthTokens = JsonConvert.DeserializeObject<OAuthTokens>(await oAuthresponse.Content.ReadAsStringAsync());
+                        OAuthTokens? oAuthTokens = JsonConvert.DeserializeObject<OAuthTokens>(await oAuthResponse.Content.ReadAsStringAsync());
 
                         if (oAuthTokens == null || oAuthTokens.AccessToken == null)
                         {
@@ -183,7 +183,7 @@ namespace Dratanor.Authentication
                     return HandleErrorResponse($"Unable to authenticate user {authModel.UserName} on server {authModel.ServerURL}");
                 }
 
-                var aaResponse = await AdvancetAuthentication(startAuth, authModel);
+                var aaResponse = await AdvanceAuthentication(startAuth, authModel);
 
                 if (!aaResponse.IsSuccessStatusCode)
                 {
@@ -274,7 +274,7 @@ namespace Dratanor.Authentication
         /// <summary>
         /// Answers the password challenge using the session and tenant from the start step.
         /// </summary>
-        private async Task<HttpResponseMessage> AdvancetAuthentication(StartAuthResponse saResponse, AuthenticationModel authModel)
+        private async Task<HttpResponseMessage> AdvanceAuthentication(StartAuthResponse saResponse, AuthenticationModel authModel)
         {
             string url = authModel.ServerURL.TrimEnd('/') + "/identity/Security/AdvanceAuthentication";
 
