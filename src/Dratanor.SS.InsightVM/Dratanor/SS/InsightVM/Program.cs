@@ -185,7 +185,7 @@ namespace Dratanor.SS.InsightVM
                                 Console.WriteLine("Fetching token from Secret Server");
                                 // Trims on both sides so that exactly one slash joins base and
                                 // path whether or not the config URL ends in '/'.
-                                SS_Token = await apiCaller.GetToken(new Uri(appSettings.SS_BaseUrl.TrimEnd('/') + "/" + "/oauth2/token".TrimStart('/')), userName, "password", password, appSettings.SS_Domain);
+                                SS_Token = await apiCaller.GetToken(new Uri(appSettings.SS_BaseUrl.TrimEnd('/') + "/" + Constants.SS_Token_Endpoint.TrimStart('/')), userName, Constants.SS_GrantType, password, appSettings.SS_Domain);
                             }
                         }
                         else
@@ -203,7 +203,7 @@ namespace Dratanor.SS.InsightVM
                     Console.WriteLine("Fetching required details from Secret Server");
                     // Loads the secret holding the scanner API account. This needs the bearer
                     // token set just above.
-                    string secretCredentials = await apiCaller.Get($"{appSettings.SS_BaseUrl.TrimEnd('/')}/{"/api/v1/secrets".TrimStart('/')}/{appSettings.InsightVM_API_User_SecretId}", Constants.AuthorizationScheme.Bearer);
+                    string secretCredentials = await apiCaller.Get($"{appSettings.SS_BaseUrl.TrimEnd('/')}/{Constants.SS_Secret_Endpoint.TrimStart('/')}/{appSettings.InsightVM_API_User_SecretId}", Constants.AuthorizationScheme.Bearer);
                     if (!string.IsNullOrEmpty(secretCredentials))
                     {
                         var secretData = JsonConvert.DeserializeObject<SecretServerSecretModel>(secretCredentials);

@@ -12,7 +12,7 @@ namespace Dratanor.SS.InsightVM.Model
         public string SS_Password { get; set; }
         public string SS_Domain { get; set; }
         /// <summary>
-        /// Not read by the token call shown; the grant type is passed as "password".
+        /// Not read by the token call; it passes Constants.SS_GrantType.
         /// </summary>
         public string SS_GrantType { get; set; }
         public int InsightVM_API_User_SecretId { get; set; }

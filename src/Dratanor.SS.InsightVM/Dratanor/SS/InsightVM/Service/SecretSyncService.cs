@@ -35,7 +35,7 @@ namespace Dratanor.SS.InsightVM.Service
                 try
                 {
                     Console.WriteLine($"Processing CredentialId [id={CredentialId}]...");
-                    var credentailInsightVM = await _client.MakeApiCall($"{_appSetting.InsightVM_BaseUrl.TrimEnd('/')}/{$"/api/3/shared_credentials".TrimStart('/')}/{CredentialId}", HttpMethod.Get, Constants.AuthorizationScheme.Basic);
+                    var credentailInsightVM = await _client.MakeApiCall($"{_appSetting.InsightVM_BaseUrl.TrimEnd('/')}/{Constants.IV_Credential_Endpoint.TrimStart('/')}/{CredentialId}", HttpMethod.Get, Constants.AuthorizationScheme.Basic);
                     if (!string.IsNullOrEmpty(credentailInsightVM))
                     {
                         var ivCredential = JsonConvert.DeserializeObject<InsightVMSecretModel>(credentailInsightVM);
@@ -57,7 +57,7 @@ namespace Dratanor.SS.InsightVM.Service
 
                             // Id 0 with secretPath tells the vault to resolve the secret by path
                             // instead of by numeric id.
-                            var credentailSecretServer = await _client.MakeApiCall($"{_appSetting.SS_BaseUrl.TrimEnd('/')}/{$"/api/v1/secrets".TrimStart('/')}/{0}?secretPath={Uri.EscapeDataString(secretPath)}", HttpMethod.Get, Constants.AuthorizationScheme.Bearer);
+                            var credentailSecretServer = await _client.MakeApiCall($"{_appSetting.SS_BaseUrl.TrimEnd('/')}/{Constants.SS_Secret_Endpoint.TrimStart('/')}/{0}?secretPath={Uri.EscapeDataString(secretPath)}", HttpMethod.Get, Constants.AuthorizationScheme.Bearer);
                             if (!string.IsNullOrEmpty(credentailSecretServer))
                             {
                                 var secretData = JsonConvert.DeserializeObject<SecretServerSecretModel>(credentailSecretServer);
@@ -84,7 +84,7 @@ namespace Dratanor.SS.InsightVM.Service
                                     };
 
                                     var updateBody = JsonConvert.SerializeObject(ivCredential, settings);
-                                    var updated = await _client.MakeApiCall($"{_appSetting.InsightVM_BaseUrl.TrimEnd('/')}/{$"/api/3/shared_credentials".TrimStart('/')}/{CredentialId}", HttpMethod.Put, Constants.AuthorizationScheme.Basic, updateBody);
+                                    var updated = await _client.MakeApiCall($"{_appSetting.InsightVM_BaseUrl.TrimEnd('/')}/{Constants.IV_Credential_Endpoint.TrimStart('/')}/{CredentialId}", HttpMethod.Put, Constants.AuthorizationScheme.Basic, updateBody);
                                     // Success is judged only by a non-empty response body.
                                     if (!string.IsNullOrEmpty(updated))
                                     {
@@ -129,7 +129,7 @@ namespace Dratanor.SS.InsightVM.Service
                 try
                 {
                     Console.WriteLine($"Processing SiteId [id={SiteId}]...");
-                    var siteDetails = await _client.MakeApiCall($"{_appSetting.InsightVM_BaseUrl.TrimEnd('/')}/{$"/api/3/sites/{SiteId}/shared_credentials".TrimStart('/')}", HttpMethod.Get, Constants.AuthorizationScheme.Basic);
+                    var siteDetails = await _client.MakeApiCall($"{_appSetting.InsightVM_BaseUrl.TrimEnd('/')}/{string.Format(Constants.IV_Site_Credential_Endpoint, SiteId).TrimStart('/')}", HttpMethod.Get, Constants.AuthorizationScheme.Basic);
                     if (!string.IsNullOrEmpty(siteDetails))
                     {
                         var credentails = JsonConvert.DeserializeObject<InsightVMSiteCredentialModel>(siteDetails);
