@@ -5,8 +5,8 @@ namespace Dratanor.SS.InsightVM.Service
     /// </summary>
     public interface ISecretSyncService
     {
-        Task SyncSecretsByCredentialId(Int32[] ids);
+        Task SyncSecretsByCredentialId(int[] ids);
 
-        Task SyncSecretsBySiteId(Int32[] ids);
+        Task SyncSecretsBySiteId(int[] ids);
     }
 }

@@ -35,10 +35,10 @@ namespace Dratanor.SS.InsightVM.Service
                 try
                 {
                     Console.WriteLine($"Processing CredentialId [id={CredentialId}]...");
-                    var credentailInsightVM = await _client.MakeApiCall($"{_appSetting.InsightVM_BaseUrl.TrimEnd('/')}/{Constants.IV_Credential_Endpoint.TrimStart('/')}/{CredentialId}", HttpMethod.Get, Constants.AuthorizationScheme.Basic);
-                    if (!string.IsNullOrEmpty(credentailInsightVM))
+                    var credentialInsightVM = await _client.MakeApiCall($"{_appSetting.InsightVM_BaseUrl.TrimEnd('/')}/{Constants.IV_Credential_Endpoint.TrimStart('/')}/{CredentialId}", HttpMethod.Get, Constants.AuthorizationScheme.Basic);
+                    if (!string.IsNullOrEmpty(credentialInsightVM))
                     {
-                        var ivCredential = JsonConvert.DeserializeObject<InsightVMSecretModel>(credentailInsightVM);
+                        var ivCredential = JsonConvert.DeserializeObject<InsightVMSecretModel>(credentialInsightVM);
                         if (ivCredential != null)
                         {
                             // fetch credential from SS
@@ -57,10 +57,10 @@ namespace Dratanor.SS.InsightVM.Service
 
                             // Id 0 with secretPath tells the vault to resolve the secret by path
                             // instead of by numeric id.
-                            var credentailSecretServer = await _client.MakeApiCall($"{_appSetting.SS_BaseUrl.TrimEnd('/')}/{Constants.SS_Secret_Endpoint.TrimStart('/')}/{0}?secretPath={Uri.EscapeDataString(secretPath)}", HttpMethod.Get, Constants.AuthorizationScheme.Bearer);
-                            if (!string.IsNullOrEmpty(credentailSecretServer))
+                            var credentialSecretServer = await _client.MakeApiCall($"{_appSetting.SS_BaseUrl.TrimEnd('/')}/{Constants.SS_Secret_Endpoint.TrimStart('/')}/{0}?secretPath={Uri.EscapeDataString(secretPath)}", HttpMethod.Get, Constants.AuthorizationScheme.Bearer);
+                            if (!string.IsNullOrEmpty(credentialSecretServer))
                             {
-                                var secretData = JsonConvert.DeserializeObject<SecretServerSecretModel>(credentailSecretServer);
+                                var secretData = JsonConvert.DeserializeObject<SecretServerSecretModel>(credentialSecretServer);
 
                                 if (secretData != null)
                                 {
@@ -97,7 +97,7 @@ namespace Dratanor.SS.InsightVM.Service
                                 }
                                 else
                                 {
-                                    Console.WriteLine($"Response while processing credential [id={CredentialId}] : {credentailSecretServer}");
+                                    Console.WriteLine($"Response while processing credential [id={CredentialId}] : {credentialSecretServer}");
                                 }
                             }
                             else
@@ -132,21 +132,20 @@ namespace Dratanor.SS.InsightVM.Service
                     var siteDetails = await _client.MakeApiCall($"{_appSetting.InsightVM_BaseUrl.TrimEnd('/')}/{string.Format(Constants.IV_Site_Credential_Endpoint, SiteId).TrimStart('/')}", HttpMethod.Get, Constants.AuthorizationScheme.Basic);
                     if (!string.IsNullOrEmpty(siteDetails))
                     {
-                        var credentails = JsonConvert.DeserializeObject<InsightVMSiteCredentialModel>(siteDetails);
-                        if (credentails != null)
+                        var credentials = JsonConvert.DeserializeObject<InsightVMSiteCredentialModel>(siteDetails);
+                        if (credentials != null)
                         {
                             // Only the ids returned in this one response are synced.
-                            var credentialId = new int[credentails.Resources.Length];
+                            var credentialIds = new int[credentials.Resources.Length];
 
                             // A null Resources throws here and is reported by the catch for this
                             // site.
-                            for (var i = 0; i < credentails.Resources.Length; i++)
+                            for (var i = 0; i < credentials.Resources.Length; i++)
                             {
-                                var id = credentails.Resources[i].Id;
-                                credentialId[i] = id;
+                                credentialIds[i] = credentials.Resources[i].Id;
                             }
 
-                            await SyncSecretsByCredentialId(credentialId);
+                            await SyncSecretsByCredentialId(credentialIds);
                             Console.WriteLine($"Processing of site [id={SiteId}] is completed.");
                         }
                         else
