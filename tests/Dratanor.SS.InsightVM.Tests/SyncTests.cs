@@ -136,7 +136,7 @@ namespace Dratanor.SS.InsightVM.Tests
         private static string Run(string serverUrl, string[] args, string input = "", bool skipSslVerification = false, string password = "Vault#Pass1")
         {
             using var aes = Aes.Create();
-            aes.Key = DecryptionEngine.GenerateACE();
+            aes.Key = DecryptionEngine.GenerateAesKey();
             var login = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new Dictionary<string, string> { { "syncuser", password } }));
             var settings = new
             {

@@ -98,7 +98,7 @@ namespace Dratanor.SS.InsightVM
         /// AES-256 key: SHA-256 over the 64-char hex MAC hash, which gives 32 bytes. Returns null
         /// when no adapter is found.
         /// </summary>
-        public static byte[] GenerateACE()
+        public static byte[] GenerateAesKey()
         {
             string combinedMACHash = GenerateCommonKey();
             byte[] resolvedKey;
@@ -127,18 +127,18 @@ namespace Dratanor.SS.InsightVM
         /// </summary>
         public static byte[] GenerateIV()
         {
-            string macAddress = GenerateCommonKey();
+            string combinedMACHash = GenerateCommonKey();
             byte[] IVByte;
 
-            if (!string.IsNullOrEmpty(macAddress))
+            if (!string.IsNullOrEmpty(combinedMACHash))
             {
                 // Convert the input strings into a byte array.  
-                byte[] addressMac = Encoding.UTF8.GetBytes(macAddress);
+                byte[] combinedMACbyte = Encoding.UTF8.GetBytes(combinedMACHash);
 
                 // Create an MD5 hash of the input.  
                 using (MD5 md5Hash = MD5.Create())
                 {
-                    IVByte = md5Hash.ComputeHash(addressMac);
+                    IVByte = md5Hash.ComputeHash(combinedMACbyte);
                 }
             }
             else
@@ -153,22 +153,22 @@ namespace Dratanor.SS.InsightVM
         /// Input is Base64 text. Aes.Create defaults to CBC with PKCS7 padding, so a wrong key or
         /// IV usually throws on padding rather than returning garbage.
         /// </summary>
-        public static string DecryptBytesToJson_Aes(string cipherBytes, byte[] key, byte[] iv)
+        public static string DecryptBytesToJson_Aes(string cipherText, byte[] key, byte[] iv)
         {            
             // Create an Aes object  
-            using (Aes encryptor = Aes.Create())
+            using (Aes aesAlg = Aes.Create())
             {
-                encryptor.Key = key;
-                encryptor.IV = iv;
+                aesAlg.Key = key;
+                aesAlg.IV = iv;
 
                 // Create a decryptor to perform the stream transform.  
-                ICryptoTransform decryptor = encryptor.CreateDecryptor(encryptor.Key, encryptor.IV);
+                ICryptoTransform decryptor = aesAlg.CreateDecryptor(aesAlg.Key, aesAlg.IV);
 
                 // FromBase64String throws FormatException on invalid or null-adjacent input; the
                 // caller's catch reports it.
-                using (MemoryStream mStrem = new MemoryStream(Convert.FromBase64String(cipherBytes)))
+                using (MemoryStream mStream = new MemoryStream(Convert.FromBase64String(cipherText)))
                 {
-                    using (CryptoStream cStream = new CryptoStream(mStrem, decryptor, CryptoStreamMode.Read))
+                    using (CryptoStream cStream = new CryptoStream(mStream, decryptor, CryptoStreamMode.Read))
                     {
                         using (StreamReader stream = new StreamReader(cStream))
                         {

@@ -134,7 +134,7 @@ namespace Dratanor.SS.InsightVM
                         return;
                     }
 
-                    byte[] key256 = DecryptionEngine.GenerateACE();
+                    byte[] key256 = DecryptionEngine.GenerateAesKey();
                     byte[] iV = DecryptionEngine.GenerateIV();
 
                     var userName = string.Empty;
