@@ -11,16 +11,16 @@ namespace Dratanor.SS.InsightVM.HttpHelper
     /// </summary>
     public class HttpClientApiCaller : IApiCaller
     {
-        private readonly HttpClient httpClient;
+        private readonly HttpClient _httpClient;
         private readonly AppSettings _appSetting;
         private readonly IAuthenticationService _authService;
 
         public HttpClientApiCaller(AppSettings appSetting, IAuthenticationService authService,
-            HttpClient _httpClient)
+            HttpClient httpClient)
         {
             _appSetting = appSetting;
             _authService = authService;
-            httpClient = _httpClient;
+            _httpClient = httpClient;
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace Dratanor.SS.InsightVM.HttpHelper
                 // at send time.
                 ConfigureAuthorization(scheme);
 
-                var response = await httpClient.GetAsync(apiUrl);
+                var response = await _httpClient.GetAsync(apiUrl);
 
                 string result = await HandleResponse(response);
 
@@ -59,7 +59,7 @@ namespace Dratanor.SS.InsightVM.HttpHelper
 
                 var content = new StringContent(data, Encoding.UTF8, "application/json");
 
-                var response = await httpClient.PostAsync(apiUrl, content);
+                var response = await _httpClient.PostAsync(apiUrl, content);
 
                 string result = await HandleResponse(response);
 
@@ -80,7 +80,7 @@ namespace Dratanor.SS.InsightVM.HttpHelper
 
                 var content = new StringContent(data, Encoding.UTF8, "application/json");
 
-                var response = await httpClient.PutAsync(apiUrl, content);
+                var response = await _httpClient.PutAsync(apiUrl, content);
 
                 string result = await HandleResponse(response);
 
@@ -130,11 +130,11 @@ namespace Dratanor.SS.InsightVM.HttpHelper
 
                 // Clearing also drops any Authorization header left by an earlier call, so the
                 // token request goes out without credentials.
-                httpClient.DefaultRequestHeaders.Clear();
-                httpClient.DefaultRequestHeaders.Accept.Add(new
+                _httpClient.DefaultRequestHeaders.Clear();
+                _httpClient.DefaultRequestHeaders.Accept.Add(new
                     System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
 
-                var response = await httpClient.PostAsync(url, new FormUrlEncodedContent(keyValuePairs));
+                var response = await _httpClient.PostAsync(url, new FormUrlEncodedContent(keyValuePairs));
 
                 var responseContent = await HandleResponse(response);
 
@@ -173,14 +173,14 @@ namespace Dratanor.SS.InsightVM.HttpHelper
                         Convert.ToBase64String(
                             System.Text.Encoding.ASCII.GetBytes(Program.IV_UserName + ":" + Program.IV_Password));
 
-                    httpClient.DefaultRequestHeaders.Authorization =
+                    _httpClient.DefaultRequestHeaders.Authorization =
                         new System.Net.Http.Headers.AuthenticationHeaderValue(Constants.AuthorizationScheme.Basic.ToString(),
                             base64Credentials);
                     break;
 
                 case Constants.AuthorizationScheme.Bearer:
 
-                    httpClient.DefaultRequestHeaders.Authorization =
+                    _httpClient.DefaultRequestHeaders.Authorization =
                         new System.Net.Http.Headers.AuthenticationHeaderValue(Constants.AuthorizationScheme.Bearer.ToString(),
                             Program.SS_Token);
                     break;
