@@ -35,7 +35,7 @@ namespace SecretServer.Model
         /// to a case-insensitive match, so either casing binds.
         /// </summary>
         [JsonProperty("CheckedOut")]
-        public bool checkedOut { get; set; }
+        public bool CheckedOut { get; set; }
         [JsonProperty("checkOutUserDisplayName")]
         public string CheckOutUserDisplayName { get; set; }
         [JsonProperty("checkOutUserId")]
@@ -78,7 +78,7 @@ namespace SecretServer.Model
         /// fallback.
         /// </summary>
         [JsonProperty("DoubleLockId")]
-        public int doubleLockId { get; set; }
+        public int DoubleLockId { get; set; }
         [JsonProperty("enableInheritPermissions")]
         public bool EnableInheritPermissions { get; set; }
         [JsonProperty("passwordTypeWebScriptId")]
