@@ -78,7 +78,7 @@ namespace Dratanor.SS.InsightVM
                     services.AddTransient<IAuthenticationService, AuthenticationService>();
                 }
 
-                services.AddSingleton<IApiClient, Client.ApiClient>();
+                services.AddSingleton<IApiClient, ApiClient>();
                 services.AddTransient<ISecretSyncService, SecretSyncService>();
             })
             .Build();
@@ -135,18 +135,18 @@ namespace Dratanor.SS.InsightVM
                     }
 
                     byte[] key256 = DecryptionEngine.GenerateAesKey();
-                    byte[] iV = DecryptionEngine.GenerateIV();
+                    byte[] iv = DecryptionEngine.GenerateIV();
 
                     var userName = string.Empty;
                     var password = string.Empty;
 
                     // Both must exist; either is null when no active non-loopback adapter was
                     // found.
-                    if (key256 != null && iV != null)
+                    if (key256 != null && iv != null)
                     {                        
                         // The decrypted JSON is expected to be an object whose first property name
                         // is the user name and whose value is the password, e.g. {"user":"pw"}.
-                        var decryptedCred = JsonConvert.DeserializeObject<Dictionary<string, string>>(DecryptionEngine.DecryptBytesToJson_Aes(appSettings.AuthString, key256, iV));
+                        var decryptedCred = JsonConvert.DeserializeObject<Dictionary<string, string>>(DecryptionEngine.DecryptBytesToJson_Aes(appSettings.AuthString, key256, iv));
                         if (decryptedCred != null && decryptedCred.Any())
                         {
                             userName = decryptedCred.First().Key;
